@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Occupied hex radius, in the same sense as HexEntity.HexSize.
+/// </summary>
+public class HexObstacle : MonoBehaviour {
+	public int HexSize;
+}
