@@ -83,6 +83,8 @@ namespace UnityEngine
 		/// </summary>
 		public static void Frame()
 		{
+			// A frame takes real time in a player, so worker threads get to run between frames.
+			System.Threading.Thread.Sleep(1);
 			Time.s_Frame++;
 			Component[] components = SceneObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.m_Components).ToArray();
 			MonoBehaviour[] behaviours = components.OfType<MonoBehaviour>().ToArray();
