@@ -17,7 +17,7 @@ public class Player : MonoBehaviour
 	private bool m_IsFinish;
 	public float m_UnitHeal = 0;
 	private float m_WaveHardness;
-	private float m_WaveIncrease;
+	[SerializeField] private float m_WaveIncrease;
 	public int m_WaveWaitRound;
 	private int m_WaveIndex;
 

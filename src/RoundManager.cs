@@ -235,7 +235,7 @@ public class RoundManager : SceneSingleton<RoundManager>
     private IEnumerator WalkTo(Unit unit, RSIndex target)
     {
         var movePath = new System.Collections.Generic.List<RSIndex>();
-        HexMap.Instance.CalculatePath(unit.HexIndex, target, unit.HexSize, null, null, movePath);
+        HexMap.Instance.CalculatePath(unit.HexIndex, target, unit.HexSize, unit, null, movePath);
 
         // Entries are taken from Count - 2 down to 0, so the last entry is never walked; an empty
         // or one-entry path ends at once.
