@@ -223,7 +223,7 @@ public class JobTests
 	public void AnAttackCostsTheTargetTheAttackersStrengthAndKills()
 	{
 		Unit warrior = Play.Warrior();
-		Unit archer = Play.EnemyAt(warrior.HexIndex + RSIndex.Directions[0] * 2, 1);
+		Unit archer = Play.UnitAt(Play.Enemy, Play.Archer, warrior.HexIndex + RSIndex.Directions[0] * 2);
 		Play.Click(warrior.HexIndex);
 		Play.Click(archer.HexIndex, 1);
 		Play.Until(() => archer.CurrentHitPoints < 5f);
@@ -348,6 +348,7 @@ public class JobTests
 		int dispatched = 0;
 		Thread worker = new Thread(() => UnityDispatcher.Instance.Dispatch(() => dispatched = Thread.CurrentThread.ManagedThreadId));
 		UnityDispatcher dispatcher = UnityDispatcher.Instance;
+		worker.IsBackground = true;
 		worker.Start();
 		Play.Until(() => !worker.IsAlive, 2f);
 		Assert.Equal(main, dispatched);

@@ -72,18 +72,20 @@ static class Play
 	}
 
 	/// <summary>
-	/// An enemy unit on the field, as the enemy Player places a wave's unit.
+	/// A unit of the model on the field, placed for its owner as the enemy Player places a wave's.
 	/// </summary>
-	public static Unit EnemyAt(RSIndex index, int model = 0)
+	public static Unit UnitAt(Player owner, Unit model, RSIndex index)
 	{
-		EnemyWave.Wave wave = Enemy.Waves.Waves[1];
-		Unit unit = (Unit)UnityEngine.Object.Instantiate(wave.Enemys[model].Model, Field(index), Quaternion.identity);
+		Unit unit = (Unit)UnityEngine.Object.Instantiate(model, Field(index), Quaternion.identity);
 		unit.transform.parent = HexMap.Instance.transform;
-		unit.Owner = Enemy;
-		Enemy.AddUnit(unit);
+		unit.Owner = owner;
+		owner.AddUnit(unit);
 		unit.WalkTo(index, true);
 		return unit;
 	}
+
+	public static Unit Wolf { get { return Enemy.Waves.Waves[1].Enemys[0].Model; } }
+	public static Unit Archer { get { return Enemy.Waves.Waves[1].Enemys[1].Model; } }
 
 	public static void Click(RSIndex index, int button = 0) { Host.Click(index.R, index.S, button); }
 	public static Vector3 Field(RSIndex index) { return CivMath._2DTo3D(HexMap.Instance.SamplePosition(index)); }
