@@ -219,6 +219,35 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void ALargeUnitWalksToAFreeField()
+	{
+		Play.Scene("Game");
+		Unit model = BarnProduction.Instance.transform.GetComponentsInChildren<ProductionListElement>(true)[1].ReferenceUnit;
+		RSIndex at = Play.Human.MyBarn.HexIndex + RSIndex.Directions[3] * 3;
+		Unit catapult = Play.UnitAt(Play.Human, model, at);
+		Host.Wait(0.1f);
+		catapult.BeginTurn();
+		RSIndex goal = at + RSIndex.Directions[5] * 2;
+		Play.Click(at);
+		Play.Click(goal, 1);
+		Play.Until(() => catapult.transform.position == Play.Field(goal));
+		Assert.Equal(0, catapult.CurrentActionPoints);
+		Assert.Same(catapult, HexMap.Instance.GetField(goal + RSIndex.Directions[0]).Entity);
+	}
+
+	[Fact]
+	public void AfterTheLastWaveTheFirstComesAgainWithMoreUnits()
+	{
+		Play.Scene("Game");
+		foreach (int units in new[] { 2, 4, 7 })
+		{
+			Host.Button("OnClickNextWave");
+			Play.FinishRound();
+			Assert.Equal(units, Play.Enemy.MyUnits.Count);
+		}
+	}
+
+	[Fact]
 	public void ARoutineIsRefusedWhileItRunsAndStopsWhenAsked()
 	{
 		Play.Scene("Intro");
