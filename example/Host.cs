@@ -210,6 +210,7 @@ public static class Host
 			case Slider s: return "Slider " + F(s.value) + " of " + F(s.maxValue);
 			case Image i: return "Image " + (i.enabled ? "on" : "off");
 			case MeshFilter m: return "Mesh " + (m.sharedMesh == null ? 0 : m.sharedMesh.triangles.Length / 3) + " triangles";
+			case ParticleSystem p: return "Particles " + (p.isPlaying ? "playing" : "stopped");
 			case AudioSource a: return "AudioSource volume " + F(a.volume) + (a.mute ? " muted" : "") + (a.isPlaying ? " playing" : "");
 			case Animator a: return "Animator " + a.StateSummary;
 			case Unit u: return Entity(u) + ", " + u.CurrentState + ", " + u.CurrentActionPoints + " AP";

@@ -84,6 +84,18 @@ static class Play
 		return unit;
 	}
 
+	/// <summary>
+	/// A catapult of the player's on the field, with its action points for the turn.
+	/// </summary>
+	public static Unit CatapultAt(RSIndex index)
+	{
+		Unit model = BarnProduction.Instance.transform.GetComponentsInChildren<ProductionListElement>(true)[1].ReferenceUnit;
+		Unit catapult = UnitAt(Human, model, index);
+		Host.Wait(0.1f);
+		catapult.BeginTurn();
+		return catapult;
+	}
+
 	public static Unit Wolf { get { return Enemy.Waves.Waves[1].Enemys[0].Model; } }
 	public static Unit Archer { get { return Enemy.Waves.Waves[1].Enemys[1].Model; } }
 

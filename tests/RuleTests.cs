@@ -199,14 +199,11 @@ public class RuleTests
 	public void TheCatapultsPigFliesOnAnArcAndComesBack()
 	{
 		Play.Scene("Game");
-		Unit model = BarnProduction.Instance.transform.GetComponentsInChildren<ProductionListElement>(true)[1].ReferenceUnit;
 		RSIndex at = Play.Human.MyBarn.HexIndex + RSIndex.Directions[3] * 3;
-		Unit catapult = Play.UnitAt(Play.Human, model, at);
+		Unit catapult = Play.CatapultAt(at);
 		Unit wolf = Play.UnitAt(Play.Enemy, Play.Wolf, at + RSIndex.Directions[5] * 4);
 		Transform pig = catapult.transform.GetComponentsInChildren<Animator>()[1].transform;
 		Transform anchor = pig.parent;
-		Host.Wait(0.5f);
-		catapult.BeginTurn();
 		Play.Click(at);
 		Play.Click(wolf.HexIndex, 1);
 		float highest = 0f;
@@ -222,11 +219,8 @@ public class RuleTests
 	public void ALargeUnitWalksToAFreeField()
 	{
 		Play.Scene("Game");
-		Unit model = BarnProduction.Instance.transform.GetComponentsInChildren<ProductionListElement>(true)[1].ReferenceUnit;
 		RSIndex at = Play.Human.MyBarn.HexIndex + RSIndex.Directions[3] * 3;
-		Unit catapult = Play.UnitAt(Play.Human, model, at);
-		Host.Wait(0.1f);
-		catapult.BeginTurn();
+		Unit catapult = Play.CatapultAt(at);
 		RSIndex goal = at + RSIndex.Directions[5] * 2;
 		Play.Click(at);
 		Play.Click(goal, 1);
