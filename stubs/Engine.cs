@@ -158,18 +158,17 @@ namespace UnityEngine
 					DestroyNow(go);
 				}
 			}
-			int first;
 			lock (s_Objects)
 			{
 				s_Objects.RemoveAll(go => !go.InScene);
-				first = s_Objects.Count;
 			}
+			GameObject[] survivors = SceneRoots();
 			s_LoadedLevel = level;
 			Console.WriteLine("Loaded scene " + level);
 			s_Building++;
 			s_Scenes[index].Value();
 			s_Building--;
-			foreach (GameObject go in SceneRoots().Skip(first))
+			foreach (GameObject go in SceneRoots().Except(survivors))
 			{
 				WakeTree(go);
 			}
