@@ -333,11 +333,10 @@ namespace UnityEngine
 			copy.transform.SetParentLocal(parent);
 			map[source] = copy;
 			map[source.transform] = copy.transform;
+			// Waking is suspended while cloning, so the copies get their messages once all is set.
 			foreach (Component c in source.m_Components.Skip(1))
 			{
-				Component n = (Component)Activator.CreateInstance(c.GetType(), true);
-				copy.Attach(n);
-				map[c] = n;
+				map[c] = copy.AddComponent(c.GetType());
 			}
 			foreach (Transform child in source.transform.m_Children)
 			{

@@ -67,12 +67,13 @@ public class JobTests
 	public void TutorialTurnsThePages()
 	{
 		Play.Scene("Mainmenu");
+		string[] parts = { "Page1", "Page2", "Page3", "NextButton", "PreviousButton" };
 		Host.Button("OnClickShowTutorial");
-		Assert.Equal(new[] { true, false, false, true, false }, new[] { "Page1", "Page2", "Page3", "NextButton", "PreviousButton" }.Select(Play.Shown));
+		Assert.Equal(new[] { true, false, false, true, false }, parts.Select(Play.Shown));
 		Host.Button("OnClickNext");
-		Assert.Equal(new[] { false, true, false, true, true }, new[] { "Page1", "Page2", "Page3", "NextButton", "PreviousButton" }.Select(Play.Shown));
+		Assert.Equal(new[] { false, true, false, true, true }, parts.Select(Play.Shown));
 		Host.Button("OnClickNext");
-		Assert.Equal(new[] { false, false, true, false, true }, new[] { "Page1", "Page2", "Page3", "NextButton", "PreviousButton" }.Select(Play.Shown));
+		Assert.Equal(new[] { false, false, true, false, true }, parts.Select(Play.Shown));
 		Host.Button("OnClickPrevious");
 		Assert.True(Play.Shown("Page2"));
 	}
