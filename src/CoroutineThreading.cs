@@ -141,11 +141,20 @@ public class CoroutineThreading : Singleton<CoroutineThreading>
                                 lock (this)
                                 { WaitHandle = null; }
                             }
+
+                            // Update may have started or finished children: resume at the deepest.
+                            coroutineStack = this;
+                            while (coroutineStack.Child != null)
+                            {
+                                coroutineStack = coroutineStack.Child;
+                            }
+                            startChild = true;
+                            break;
                         }
                         else if (unityThread && current is ThreadCoroutine)
                         {
                             // Wakes the blocked worker. Returning true makes Update drop the task,
-                            // and the worker continues in the same routine.
+                            // and the worker continues at the deepest routine.
                             lock (this)
                             {
                                 if (WaitHandle != null)

@@ -26,6 +26,7 @@ public class MusicManager : SceneSingleton<MusicManager>
 		{
 			m_InNormal = true;
 
+			StopAllCoroutines();
 			StartCoroutine(FadeMusic(m_Normal, 0f, m_NormalValue, 1f));
 			StartCoroutine(FadeMusic(m_Combat, m_CombatValue, 0f, 1f));
 		}
@@ -36,6 +37,7 @@ public class MusicManager : SceneSingleton<MusicManager>
 		{
 			m_InNormal = false;
 
+			StopAllCoroutines();
 			StartCoroutine(FadeMusic(m_Normal, m_NormalValue, 0f, 1f));
 			StartCoroutine(FadeMusic(m_Combat, 0f, m_CombatValue, 1f));
 		}

@@ -81,8 +81,7 @@ public class Player : MonoBehaviour
 			Debug.Log("Next Wave in " + m_WaveWaitRound);
 			if (m_WaveWaitRound == 0 && m_WaveIndex < Waves.Waves.Length)
 			{
-				// Random.value * 3 yields only 0..2, so the left case never runs.
-				int side = (int)(UnityEngine.Random.value * 3);
+				int side = UnityEngine.Random.Range(0, 4);
 				m_IsFinish = true;
 				// -1 makes EndTurn pick the next wave and load its WaitRound.
 				m_WaveWaitRound = -1;

@@ -47,6 +47,10 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
     protected virtual void OnDestroy()
     {
-        m_Instance = null;
+        // A removed duplicate leaves the instance in place.
+        if (ReferenceEquals(m_Instance, this))
+        {
+            m_Instance = null;
+        }
     }
 }

@@ -180,6 +180,7 @@ public class Trajectory : MonoBehaviour
             pos = TrajectoryInterpolation(from, to, t, artilleryAngle);
             length += (pos - oldPos).magnitude;
             dir = (pos - oldPos).normalized;
+            oldPos = pos;
             if (length >= Mathf.Abs(speed))
             {
                 return t;

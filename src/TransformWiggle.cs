@@ -42,6 +42,7 @@ public class TransformWiggle : MonoBehaviour
 		if (counter <= 0)
 		{
 			Wiggle();
+			l = 0f;
 		}
 		tmpPosition = Vector3.Lerp(tmpPosition1, tmpPosition2, l);
 		if(WigglePosition)

@@ -1,14 +1,16 @@
 using System;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class UnityDispatcher : Singleton<UnityDispatcher>
 {
-	private struct Context
+	private class Context
 	{
 		public ManualResetEvent WaitHandler;
 		public Action Callback;
+		public Exception Error;
 
 		public Context(ManualResetEvent waitHandler, Action callback)
 		{
@@ -33,14 +35,19 @@ public class UnityDispatcher : Singleton<UnityDispatcher>
 			using (ManualResetEvent manualResetEvent = new ManualResetEvent(false))
 			{
 				// The caller blocks until the main thread's Update runs the callback and sets this
-				// event.
+				// event; an exception of the callback is thrown here again.
+				Context context = new Context(manualResetEvent, callback);
 				lock (m_Tasks)
 				{
-					m_Tasks.Add(new Context(manualResetEvent, callback));
+					m_Tasks.Add(context);
 				}
 				if (!manualResetEvent.WaitOne())
 				{
 					throw new TimeoutException();
+				}
+				if (context.Error != null)
+				{
+					ExceptionDispatchInfo.Capture(context.Error).Throw();
 				}
 			}
 		}
@@ -57,11 +64,15 @@ public class UnityDispatcher : Singleton<UnityDispatcher>
 					try
 					{
 						m_Tasks[i].Callback();
-						m_Tasks[i].WaitHandler.Set();
 					}
 					catch (Exception ex)
 					{
+						m_Tasks[i].Error = ex;
 						Debug.LogException(ex);
+					}
+					finally
+					{
+						m_Tasks[i].WaitHandler.Set();
 					}
 				}
 				m_Tasks.Clear();

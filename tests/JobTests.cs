@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -345,6 +346,10 @@ public class JobTests
 		Assert.NotEqual(main, threads[0]);
 		Assert.Equal(main, threads[1]);
 		Assert.NotEqual(main, threads[2]);
+		List<string> steps = new List<string>();
+		CoroutineThreading.Instance.StartRoutine(Parent(steps));
+		Play.Until(() => steps.Count == 2, 2f);
+		Assert.Equal(new[] { "child", "parent" }, steps);
 
 		int dispatched = 0;
 		Thread worker = new Thread(() => UnityDispatcher.Instance.Dispatch(() => dispatched = Thread.CurrentThread.ManagedThreadId));
@@ -366,5 +371,18 @@ public class JobTests
 		threads[1] = Thread.CurrentThread.ManagedThreadId;
 		yield return ThreadCoroutine.Now;
 		threads[2] = Thread.CurrentThread.ManagedThreadId;
+	}
+
+	static System.Collections.IEnumerator Parent(List<string> steps)
+	{
+		yield return UnityCoroutine.Now;
+		yield return Child(steps);
+		steps.Add("parent");
+	}
+
+	static System.Collections.IEnumerator Child(List<string> steps)
+	{
+		yield return ThreadCoroutine.Now;
+		steps.Add("child");
 	}
 }

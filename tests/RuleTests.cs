@@ -162,7 +162,7 @@ public class RuleTests
 		// Only every fourth field along the edges stays free.
 		for (int i = 0; i < map.GridSize; i++)
 		{
-			foreach (RSIndex cell in new[] { I(i, map.GridSize - 1), I(map.GridSize - 1, i), I(i, 0) })
+			foreach (RSIndex cell in new[] { I(i, map.GridSize - 1), I(map.GridSize - 1, i), I(i, 0), I(0, i) })
 			{
 				if (i % 4 != 1)
 				{
@@ -176,7 +176,7 @@ public class RuleTests
 		foreach (Unit wolf in Play.Enemy.MyUnits)
 		{
 			RSIndex cell = wolf.HexIndex.ToArrayIndex();
-			Assert.True(cell.S == map.GridSize - 1 || cell.R == map.GridSize - 1 || cell.S == 0);
+			Assert.True(cell.S == map.GridSize - 1 || cell.R == map.GridSize - 1 || cell.S == 0 || cell.R == 0);
 			Assert.Equal(1, (cell.S == map.GridSize - 1 || cell.S == 0 ? cell.R : cell.S) % 4);
 			Assert.Same(wolf, map.GetField(wolf.HexIndex).Entity);
 		}
@@ -184,7 +184,7 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void TheArcEndsAtBothPointsAndIsFlatBetweenLevelEnds()
+	public void TheArcEndsAtBothPointsIsFlatBetweenLevelEndsAndIsFlownAtConstantSpeed()
 	{
 		Vector3 a = new Vector3(0f, 1f, 0f);
 		Vector3 b = new Vector3(6f, 1f, 8f);
@@ -193,6 +193,13 @@ public class RuleTests
 		Assert.All(Enumerable.Range(1, 9), i => Assert.Equal(1f, Trajectory.TrajectoryInterpolation(a, b, i / 10f, 1f).y, 4));
 		Vector3 high = new Vector3(3f, 4f, 0f);
 		Assert.Equal(5f, Trajectory.TrajectoryInterpolation(Vector3.zero, high, 0.5f, 1f).y, 4);
+
+		// Each step covers the speed's distance along the curve, rounded up to the next sample.
+		Vector3 pos, dir;
+		float t = Trajectory.TrajectoryStep(Vector3.zero, new Vector3(12f, 0f, 0f), 1f, 0f, out pos, out dir, 1f);
+		Assert.Equal(1.2f, pos.x, 4);
+		Trajectory.TrajectoryStep(Vector3.zero, new Vector3(12f, 0f, 0f), 1f, t, out pos, out dir, 1f);
+		Assert.Equal(2.4f, pos.x, 4);
 	}
 
 	[Fact]
@@ -260,6 +267,25 @@ public class RuleTests
 		bool ran = false;
 		UnityDispatcher.Instance.Dispatch(() => ran = true);
 		Assert.True(ran);
+
+		// A failing callback releases the waiting worker, which gets the exception.
+		Exception failure = null;
+		Thread worker = new Thread(() =>
+		{
+			try { UnityDispatcher.Instance.Dispatch(() => { throw new InvalidOperationException("fails"); }); }
+			catch (Exception e) { failure = e; }
+		});
+		worker.IsBackground = true;
+		worker.Start();
+		Play.Until(() => !worker.IsAlive, 2f);
+		Assert.Equal("fails", failure.Message);
+
+		// A second dispatcher is removed and leaves the first in place.
+		UnityDispatcher dispatcher = UnityDispatcher.Instance;
+		new GameObject("Duplicate").AddComponent<UnityDispatcher>();
+		Host.Wait(0.1f);
+		Assert.True(UnityDispatcher.InstanceExist);
+		Assert.Same(dispatcher, UnityDispatcher.Instance);
 	}
 
 	static IEnumerator Count(Action step)
