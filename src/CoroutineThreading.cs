@@ -142,14 +142,9 @@ public class CoroutineThreading : Singleton<CoroutineThreading>
                                 { WaitHandle = null; }
                             }
 
-                            // Update may have started or finished children: resume at the deepest.
-                            coroutineStack = this;
-                            while (coroutineStack.Child != null)
-                            {
-                                coroutineStack = coroutineStack.Child;
-                            }
-                            startChild = true;
-                            break;
+                            // Update may have started or finished children: the next Execute
+                            // resumes at the deepest.
+                            return false;
                         }
                         else if (unityThread && current is ThreadCoroutine)
                         {
