@@ -241,11 +241,11 @@ public class Player : MonoBehaviour
 			StopAllCoroutines();
 			// AI units first move until none is walking, then attack from range, then finish the
 			// turn.
-			StartCoroutine(StartAiBarin());
+			StartCoroutine(StartAiBrain());
 		}
 	}
 
-	private IEnumerator StartAiBarin()
+	private IEnumerator StartAiBrain()
 	{
 		List<RSIndex> movePath = new List<RSIndex>();
 		bool inAttackRange = false;

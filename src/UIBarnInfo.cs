@@ -11,11 +11,11 @@ public class UIBarnInfo : SceneSingleton<UIBarnInfo>
 	/// <summary>
 	/// Places the panel Height units above the barn; call again if the barn moves.
 	/// </summary>
-	public void Setup(Barn barney)
+	public void Setup(Barn barn)
 	{
-		MyBarn = barney;
+		MyBarn = barn;
 
-		transform.position = barney.transform.position
+		transform.position = barn.transform.position
 							+ Vector3.up * Height;
 	}
 
