@@ -39,7 +39,7 @@ public class Barn : HexEntity
 	{
 		// Rounds up: Cost 8 at Production 3 gives 2.667 + 0.999, truncated to 3 rounds; a
 		// Production of 0 divides by zero.
-		return (int)(((float)Cost) / ((float)Production) + 0.999f);
+		return (int)((float)Cost / Production + 0.999f);
 	}
 
 	public void BeginTurn()

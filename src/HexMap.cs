@@ -68,7 +68,7 @@ public class HexMap : SceneSingleton<HexMap>
 
 		// Step vector between neighbouring cells, scaled to FieldSize; SamplePosition depends on
 		// it.
-		HexDir = (float)FieldSize * new Vector2(Mathf.Sqrt(3) / 2 / 2, 3f / 4f).normalized;
+		HexDir = FieldSize * new Vector2(Mathf.Sqrt(3) / 2 / 2, 3f / 4f).normalized;
 
 		HexHover.transform.localScale = Vector3.one * 0.3f * this.FieldSize;
 

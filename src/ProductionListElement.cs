@@ -28,7 +28,7 @@ public class ProductionListElement : MonoBehaviour, IPointerClickHandler
 			this.txt_Rounds.text = barn.GetRemainingRounds(barn.RemainingProduction).ToString();
 			// Fill is the share already produced: with Cost 10 and RemainingProduction 4 the
 			// slider shows 1 - 4/10 = 0.6.
-			this.slide_Progress.value = (1f - (float)barn.RemainingProduction / (float)ReferenceUnit.Cost);
+			this.slide_Progress.value = (1f - (float)barn.RemainingProduction / ReferenceUnit.Cost);
 		}
 		else
 		{

@@ -176,7 +176,7 @@ public class Trajectory : MonoBehaviour
         var res = startTime;
         for (var i = 0; i < 40; i++)
         {
-            var t = Mathf.Clamp01(startTime + ((float)i * speed * 0.02f));
+            var t = Mathf.Clamp01(startTime + (i * speed * 0.02f));
             pos = TrajectoryInterpolation(from, to, t, artilleryAngle);
             length += (pos - oldPos).magnitude;
             dir = (pos - oldPos).normalized;

@@ -46,12 +46,12 @@ public class Unit : HexEntity
 
 	void OnDrawGizmosSelected()
 	{
-		float size = (float)((HexSize * 2) + 1);
+		float size = (HexSize * 2) + 1;
 		size *= 3;
 		Vector3 pos = transform.position + (Vector3.up * Height * 0.5f);
         Vector3 scale = new Vector3(size, Height, size);
         Gizmos.DrawWireCube(pos, scale);
-		Gizmos.DrawWireSphere(transform.position, (float)(FullRange + 1) * 3.2f);
+		Gizmos.DrawWireSphere(transform.position, (FullRange + 1) * 3.2f);
 	}
 
 	protected override void Awake()
