@@ -33,12 +33,10 @@ public class TransformWiggle : MonoBehaviour
 	void Update ()
 	{
 
-		float dt;
-		dt = Time.deltaTime;
-		float l;
+		float dt = Time.deltaTime;
 		// counter counts down from Delay, so l rises from 0 to 1 per interval; e.g. Delay 2,
 		// counter 0.5 gives 0.75. Delay must be above zero.
-		l = (Delay - counter) / Delay;
+		float l = (Delay - counter) / Delay;
 		if (counter <= 0)
 		{
 			Wiggle();
@@ -62,8 +60,7 @@ public class TransformWiggle : MonoBehaviour
 
 	Vector3 NewPosition()
 	{
-		Vector3 random;
-		random = Random.insideUnitSphere;
+		Vector3 random = Random.insideUnitSphere;
 
 		return (basePosition + new Vector3(random.x * WeightX, random.y * WeightY, random.z * WeightZ) * Strenght);
 	}
