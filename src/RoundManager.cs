@@ -57,8 +57,8 @@ public class RoundManager : SceneSingleton<RoundManager>
     {
         // The base cell is drawn in array space. Each axis is random in [0, GridSize/4) plus
         // GridSize/3; e.g. GridSize 24 gives 8..13.
-        var hexSize = HexMap.Instance.GridSize / 4;
-        var index = new RSIndex(Random.Range(0, hexSize), Random.Range(0, hexSize));
+        var spread = HexMap.Instance.GridSize / 4;
+        var index = new RSIndex(Random.Range(0, spread), Random.Range(0, spread));
         index += new RSIndex(HexMap.Instance.GridSize / 3, HexMap.Instance.GridSize / 3);
 
 
